@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using DshAppLib;
-using Calvivel_Trace_Debug;
 
 
 namespace DshApp

@@ -268,7 +268,7 @@ namespace DshApp {
 						outFlag = false;		//TCP/リセット表示ならパスする
 					}
 
-					if(outFlag && m.Msg == 0xbb9) {
+					if(outFlag) {
 						if(buffer != "\n" && buffer != "\r\n") {
 							preStr = dt.ToString(TIME_FORMAT) + " ";
 						}
@@ -403,7 +403,7 @@ namespace DshApp {
 			lock(syncObjectLog) {
 				//スレッドセーフなログ
 				IntPtr pt = Marshal.StringToCoTaskMemAnsi(str);
-				WinAPI.SendMessage(h, 0xbbc, (int)pt, kind);
+				WinAPI.SendMessage(h, 0xbbc, pt, kind);
 				Marshal.FreeCoTaskMem(pt);
 			}
 		}

@@ -196,6 +196,12 @@ namespace DshApp
 
 		}
 
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new formMain());
+        }
+
         public static int get_language()
         {
             return LANGUAGE;

@@ -11,9 +11,9 @@ namespace DshApp
 		/// Keep the field order, because structs lay out sequentially by default and this layout is
 		/// shared with the DLL.
 		/// </summary>
-		public int		stream;		//ストリーム(符号なし4ﾊﾞｲﾄ整数)
-		public int		function;		//ファンクション(　〃　)
-		public int		wbit;			//Ｗビット(符号なし2ﾊﾞｲﾄ整数)
+		public uint		stream;		//ストリーム(符号なし4ﾊﾞｲﾄ整数)
+		public uint		function;		//ファンクション(　〃　)
+		public uint		wbit;			//Ｗビット(符号なし2ﾊﾞｲﾄ整数)
 		public int		length;		//ブロック長：　未処理ブロック数(　〃　)
 		public IntPtr	buffer;		//メモリポインタ
 		public int		error;			//エラーフラグ	： 未処理インデックス(　〃　)

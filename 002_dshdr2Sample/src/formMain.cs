@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using dshdr2 = DshApp.HSMS;
+using DSHMSG = DshApp.DSHMSG;
 namespace dshdr2Sample
 {
     public partial class formMain : Form
@@ -40,6 +42,12 @@ namespace dshdr2Sample
         public formMain()
         {
             InitializeComponent();
+        }
+
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new formMain());
         }
 
         private void Form1_Load(object sender, EventArgs e)
@@ -163,7 +171,7 @@ namespace dshdr2Sample
             int x = 0;
             DSHMSG smsg = new DSHMSG();
             setup_dshmsg_for_send(ref smsg, 5, 1, 1);
-            R = dshdr2.D_PutItem(ref smsg, 0, 0, 3);
+            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 3);
             if (R >= 0)
             {
                 x++;
@@ -1055,7 +1063,7 @@ namespace dshdr2Sample
         private void btnGetFreeTRID_Click(object sender, EventArgs e)
         {
             int trid_free_count = 0;
-            dshdr2.D_GetDebugInfo_trid(1, ref trid_free_count);
+            dshdr2.D_GetDebugInfo(1, ref trid_free_count);
             OutLog(" 空きtrid数 = " + trid_free_count.ToString());
         }
 
@@ -1152,7 +1160,7 @@ namespace dshdr2Sample
             send_S6F11_2();
             s6f11_count++;
             SendMessage(this.Handle, WM_count, s6f11_count, 0);
-            if (s6f11_count > s6f11_times)
+            if (s6f11_count >= s6f11_times)
             {
                 button1_Click(sender, e);
             }
@@ -1300,7 +1308,7 @@ namespace dshdr2Sample
                                                 item[k] = (byte)(block_x + 48);
                                             }
 
-                                            R = dshdr2.D_PutItem_A(ref smsg, 16, ref item[0], BLOCK_SIZE); // 256文字
+                                            R = dshdr2.D_PutItem(ref smsg, 16, ref item[0], BLOCK_SIZE); // 256文字
                                         }
 
                                         int item4 = 123456789;
