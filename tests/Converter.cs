@@ -15,7 +15,7 @@ namespace Tests
     static class Converter
     {
         public const string CommDef = "PORT 1 HSMS\nPORT 2 SECS\nDEVICE 1 1 45\nDEVICE 2 2 45\n";
-        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Bin = Path.GetDirectoryName(typeof(Converter).Assembly.Location);
         public static readonly string Cnf = Path.GetFullPath(Path.Combine(Bin, "../cnf"));
         public static readonly string LogDir = Path.GetFullPath(Path.Combine(Bin, "../log"));
         public static string LogFile => Path.Combine(LogDir, "DSHConverter-" + DateTime.Today.ToString("yyyy-MM-dd") + ".log");
@@ -64,12 +64,22 @@ namespace Tests
             StartLog = LogText;
         }
 
-        /// <summary>Presses Start when a test left the converter stopped.</summary>
+        /// <summary>
+        /// Presses Start when a test left the converter stopped, and shows both windows as normal
+        /// once the main window's restore after minimize is done.
+        /// </summary>
         public static formMain EnsureStarted()
         {
             var m = Main;
             if (!Started) Ui.Click(m, "btnStart");
             Assert.True(Started);
+            Ui.Run(() =>
+            {
+                m.fLog.WindowState = FormWindowState.Normal;
+                m.WindowState = FormWindowState.Normal;
+                m.Activate();
+            });
+            Ui.Wait(() => Ui.Get<int>(m, "min_flag") == 2);
             return m;
         }
 

@@ -69,12 +69,11 @@ namespace Tests
             formMain second = null;
             try
             {
-                Ui.Begin(() =>
+                Assert.Contains("DSHConverter.exe : Multiple start.", Ui.Answer(() =>
                 {
                     second = new formMain();
                     second.Show();
-                });
-                Assert.Contains("DSHConverter.exe : Multiple start.", Ui.Answer(DialogResult.OK));
+                }, DialogResult.OK));
                 Thread.Sleep(2500);
                 Assert.Equal(HSMS.EI_NOT_READY, Ui.Run(() => HSMS.D_CheckReady(1)));
                 Assert.False(Ui.Run(() => Ui.Get<Button>(second, "btnStart").Enabled));
@@ -130,8 +129,7 @@ namespace Tests
             File.Move(comm, comm + ".away");
             try
             {
-                Ui.Begin(() => Get<Button>("btnStart").PerformClick());
-                Assert.StartsWith("comm.def file not found.", Ui.Answer(DialogResult.OK));
+                Assert.StartsWith("comm.def file not found.", Ui.Answer(() => Get<Button>("btnStart").PerformClick(), DialogResult.OK));
                 Assert.True(Ui.Wait(() => Get<Button>("btnStart").Enabled && !Get<Button>("btnStop").Enabled));
                 Assert.Equal(HSMS.EI_NOT_READY, Ui.Run(() => HSMS.D_CheckReady(1)));
             }
@@ -152,8 +150,7 @@ namespace Tests
             File.WriteAllText(comm, "PORT 1 HSMS\nDEVICE 1 1 45\n");
             try
             {
-                Ui.Begin(() => Get<Button>("btnStart").PerformClick());
-                Assert.Equal("!!! Please check the connection of SECS_PORT", Ui.Answer(DialogResult.OK));
+                Assert.Equal("!!! Please check the connection of SECS_PORT", Ui.Answer(() => Get<Button>("btnStart").PerformClick(), DialogResult.OK));
                 Assert.True(Ui.Wait(() => Get<Button>("btnStart").Enabled));
                 Ui.Run(() =>
                 {
@@ -291,13 +288,10 @@ namespace Tests
         {
             var m = Converter.EnsureStarted();
             Ui.Run(() => m.OutLog("before reset"));
-            Ui.Begin(() => Ui.Get<Button>(m.fLog, "btnResetFile").PerformClick());
-            Assert.Equal("Reset current log file ? ", Ui.Answer(DialogResult.No));
-            Ui.Run(() => { });
+            Assert.Equal("Reset current log file ? ", Ui.Answer(() => Ui.Get<Button>(m.fLog, "btnResetFile").PerformClick(), DialogResult.No));
             Assert.Contains("before reset", Converter.LogFileText());
 
-            Ui.Begin(() => Ui.Get<Button>(m.fLog, "btnResetFile").PerformClick());
-            Ui.Answer(DialogResult.Yes);
+            Ui.Answer(() => Ui.Get<Button>(m.fLog, "btnResetFile").PerformClick(), DialogResult.Yes);
             Ui.Run(() => m.OutLog("after reset"));
             string filed = Converter.LogFileText();
             Assert.DoesNotContain("before reset", filed);
@@ -364,6 +358,222 @@ namespace Tests
             Assert.True(File.Exists(name(last, 1)));
             Assert.Contains("first line of the month", Converter.LogFileText());
             File.Delete(name(last, 1));
+        }
+
+        // C5
+        [Fact]
+        public void Start_writes_the_banner_with_the_serial_number_into_the_log()
+        {
+            var m = Converter.EnsureStarted();
+            Ui.Click(m, "btnStop");
+            Ui.Click(m.fLog, "btnErase");
+            Ui.Click(m, "btnStart");
+            Assert.True(Ui.Wait(() => Converter.LogText.Contains(" Sample Works Ltd.\r\n")));
+            Assert.Contains(" " + m.version_info + "\r\n", Converter.LogText);
+        }
+
+        // C6
+        [Fact]
+        public void Log_and_Option_menus_and_Ctrl_D_show_and_hide_their_parts()
+        {
+            var m = Converter.EnsureStarted();
+            Ui.Click(m, "menuLogInvisible");
+            Ui.Run(() =>
+            {
+                Assert.False(m.fLog.Visible);
+                Assert.True(Get<ToolStripMenuItem>("menuLogVisible").Enabled);
+            });
+            Ui.Click(m, "menuLogVisible");
+            Assert.True(Ui.Run(() => m.fLog.Visible));
+
+            var panel = Get<GroupBox>("grpDebug");
+            int height = Ui.Run(() => m.Height);
+            Ui.Click(m, "menuOptionOn");
+            Ui.Run(() =>
+            {
+                Assert.True(m.TEST_MODE && panel.Visible);
+                Assert.Equal(height + panel.Height + 4, m.Height);
+            });
+            Ui.Click(m, "menuOptionOff");
+            Ui.Run(() => Assert.False(m.TEST_MODE || panel.Visible));
+            Ui.Run(() => Ui.Call(m, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.D)));
+            Ui.Run(() => Assert.True(m.TEST_MODE && panel.Visible));
+            Ui.Run(() => Ui.Call(m, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.D)));
+            Ui.Run(() =>
+            {
+                Assert.False(m.TEST_MODE || panel.Visible);
+                Assert.Equal(height, m.Height);
+            });
+        }
+
+        // C6
+        [Fact]
+        public void File_Exit_stops_the_ports_and_the_driver_as_Stop_does()
+        {
+            var m = Converter.EnsureStarted();
+            FormClosingEventHandler keep = (s, e) => e.Cancel = true;
+            Ui.Run(() => m.FormClosing += keep);
+            long from = new FileInfo(Converter.LogFile).Length;
+            try
+            {
+                Ui.Click(m, "menuExit");
+                Ui.Run(() =>
+                {
+                    Assert.True(Get<Button>("btnStart").Enabled);
+                    Assert.Equal(HSMS.EI_NOT_READY, HSMS.D_CheckReady(1));
+                    Assert.Equal(HSMS.EI_NOT_READY, HSMS.D_CheckReady(2));
+                });
+                string stopped = Converter.LogFileText().Substring((int)from);
+                Assert.Contains("dshdr2 stand-in: driver stopped", stopped);
+                Assert.Contains("dshdr2 stand-in: message blocks held = 0", stopped);
+            }
+            finally
+            {
+                Ui.Run(() => m.FormClosing -= keep);
+                Converter.EnsureStarted();
+            }
+        }
+
+        // C7
+        [Fact]
+        public void About_shows_the_serial_number_and_time_stamps_with_captions_in_the_language()
+        {
+            var m = Converter.EnsureStarted();
+            string built = File.GetLastWriteTime(Path.Combine(Converter.Bin, "DSHConverter.exe")).ToString();
+            try
+            {
+                foreach (var (language, caption, created) in new[] { (1, "DSHConverter Program", "Created Time "), (0, "DSHConverterプログラム", "生成日時 ") })
+                {
+                    formMain.LANGUAGE = language;
+                    Ui.Click(m, "menuAbout");
+                    Ui.Run(() =>
+                    {
+                        var help = Application.OpenForms.OfType<formHelp>().Single();
+                        Assert.Equal(caption, help.Text);
+                        Assert.StartsWith(" STAND-IN", Ui.Get<TextBox>(help, "txtVersion").Text);
+                        Assert.Equal(created + built, Ui.Get<TextBox>(help, "t_service").Text);
+                        Assert.Equal(created + " : N/A", Ui.Get<TextBox>(help, "t_dshdr2").Text);
+                        Ui.Get<Button>(help, "btnOK").PerformClick();
+                    });
+                }
+            }
+            finally
+            {
+                formMain.LANGUAGE = formMain.ENGLISH_LANG;
+            }
+        }
+
+        // C8
+        [Fact]
+        public void Control_code_choice_sets_or_resets_the_driver_flag_and_logs_the_new_value()
+        {
+            var m = Converter.EnsureStarted();
+            var choice = Get<ComboBox>("cbCtrlCode");
+            try
+            {
+                Ui.Run(() => choice.SelectedIndex = 0);
+                Assert.NotEqual(0, Ui.Run(() => HSMS.D_GetDispControlCode()));
+                Assert.EndsWith("     log disp type = 0x001\r\n", Converter.LogText);
+            }
+            finally
+            {
+                Ui.Run(() => choice.SelectedIndex = 1);
+            }
+            Assert.Equal(0, Ui.Run(() => HSMS.D_GetDispControlCode()));
+            Assert.EndsWith("     log disp type = 0x000\r\n", Converter.LogText);
+        }
+
+        // C8
+        [Fact]
+        public void Message_list_window_shows_the_driver_counts_and_tells_the_main_window_when_it_closes()
+        {
+            var m = Converter.EnsureStarted();
+            Func<formRScount> list = () => Ui.Get<formRScount>(typeof(formMain), "f_rs");
+            Ui.Click(m, "menuOptionOn");
+            Ui.Run(() => HSMS.D_StartDevice(1));
+            try
+            {
+                Assert.Equal(0, Converter.SendRequest(1, 1, 1));
+                Ui.Click(m, "btnGetListCount");
+                Assert.True(Ui.Wait(() => Ui.Get<TextBox>(list(), "txtListCount").Text ==
+                    "\r\nHSMS 受信未処理ﾒｯｾｰｼﾞ数 = 1\r\nHSMS 送信未処理ﾒｯｾｰｼﾞ数 = 1\r\nSECS 受信未処理ﾒｯｾｰｼﾞ数 = 0\r\nSECS 送信未処理ﾒｯｾｰｼﾞ数 = 0"));
+                Ui.Click(m, "btnGetListCount");
+                Assert.Null(list());
+
+                Ui.Click(m, "btnGetListCount");
+                Ui.Run(() => list().Close());
+                Assert.Null(list());
+                Assert.Equal("ﾒｯｾｰｼﾞﾘｽﾄ表示", Ui.Run(() => Get<Button>("btnGetListCount").Text));
+                Ui.Click(m, "btnGetListCount");
+                Assert.NotNull(list());
+            }
+            finally
+            {
+                Ui.Run(() => list()?.Close());
+                Ui.Run(() => HSMS.D_StopDevice(1));
+                Ui.Click(m, "menuOptionOff");
+            }
+        }
+
+        // C9
+        [Fact]
+        public void Restore_after_minimize_gives_back_the_layout_and_in_test_mode_the_log_window()
+        {
+            var m = Converter.EnsureStarted();
+            Ui.Click(m, "menuOptionOn");
+            try
+            {
+                Ui.Run(() => m.WindowState = FormWindowState.Minimized);
+                Assert.True(Ui.Wait(() => m.WindowState == FormWindowState.Minimized && Ui.Get<int>(m, "min_flag") == 1));
+                Ui.Run(() => m.fLog.WindowState = FormWindowState.Minimized);
+                Assert.True(Ui.Wait(() => m.fLog.WindowState == FormWindowState.Minimized));
+                Ui.Run(() =>
+                {
+                    m.WindowState = FormWindowState.Normal;
+                    m.Activate();
+                });
+                Assert.True(Ui.Wait(() => m.fLog.WindowState == FormWindowState.Normal && Ui.Get<int>(m, "min_flag") == 2));
+                Ui.Run(() =>
+                {
+                    Assert.Equal(Ui.Get<int>(m, "org_h"), m.Height);
+                    Assert.True(Get<GroupBox>("grpDebug").Visible);
+                });
+            }
+            finally
+            {
+                Ui.Click(m, "menuOptionOff");
+            }
+        }
+
+        // C9
+        [Fact]
+        public void The_form_never_stays_maximized_and_a_session_end_closes_it_the_normal_way()
+        {
+            var m = Converter.EnsureStarted();
+            Ui.Run(() =>
+            {
+                m.WindowState = FormWindowState.Maximized;
+                m.MaximumSize = new Size(1000, 800);
+            });
+            Assert.True(Ui.Wait(() => m.WindowState == FormWindowState.Normal));
+            Ui.Run(() => m.MaximumSize = Size.Empty);
+
+            FormClosingEventHandler keep = (s, e) => e.Cancel = true;
+            Ui.Run(() => m.FormClosing += keep);
+            try
+            {
+                Ui.Run(() => WinAPI.SendMessage(m.Handle, wm_msg.WM_QUERYENDSESSION, IntPtr.Zero, 0));
+                Ui.Run(() =>
+                {
+                    Assert.True(Get<Button>("btnStart").Enabled);
+                    Assert.Equal(HSMS.EI_NOT_READY, HSMS.D_CheckReady(1));
+                });
+            }
+            finally
+            {
+                Ui.Run(() => m.FormClosing -= keep);
+                Converter.EnsureStarted();
+            }
         }
     }
 }

@@ -35,7 +35,6 @@ namespace Tests
 
         public static T Run<T>(Func<T> f) => (T)marshal.Invoke(f);
         public static void Run(Action a) => marshal.Invoke(a);
-        public static void Begin(Action a) => marshal.BeginInvoke(a);
 
         /// <summary>Waits until cond, run on the UI thread, holds.</summary>
         public static bool Wait(Func<bool> cond, int ms = 5000)
@@ -49,18 +48,23 @@ namespace Tests
             return Run(cond);
         }
 
-        /// <summary>Waits for a message box, answers it and returns its text.</summary>
-        public static string Answer(DialogResult answer)
+        /// <summary>
+        /// Runs show, which opens a message box, answers the box and returns its text once show
+        /// has returned.
+        /// </summary>
+        public static string Answer(Action show, DialogResult answer)
         {
+            var done = marshal.BeginInvoke(show);
             Form box = null;
             Assert.True(Wait(() => (box = Application.OpenForms.Cast<Form>()
                 .FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null), "no message box");
-            return Run(() =>
+            string text = Run(() =>
             {
-                string text = Get<string>(box, "msgbox_text");
                 box.DialogResult = answer;
-                return text;
+                return Get<string>(box, "msgbox_text");
             });
+            marshal.EndInvoke(done);
+            return text;
         }
 
         /// <summary>Clicks a button or menu item of form, by its field name, on the UI thread.</summary>

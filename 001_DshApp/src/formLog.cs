@@ -390,6 +390,7 @@ namespace DshApp {
 
 		public void init_log(IntPtr h_log) {
 			h = h_log;
+			timer1.Enabled = true;
 		}
 
 		/// <summary>

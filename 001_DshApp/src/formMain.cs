@@ -1231,11 +1231,11 @@ namespace DshApp
         /// <summary>
         /// min_flag is a one-shot state. A value of 0 means the first size event only arms it to 1.
         /// A value of 1 means a return to Normal restores the layout once, then it moves to 2. A
-        /// value of 2 or more means every later event is ignored. MinimumSizeChanged resets it to
-        /// 1.
+        /// value of 2 or more means every later event is ignored. Minimizing resets it to 1.
         /// </summary>
         private void formMain_SizeChanged(object sender, System.EventArgs e)
         {
+            if(this.WindowState == FormWindowState.Minimized) {this.min_flag = 1;return;}
             if(this.min_flag >= 2) {return;}
             if(this.min_flag == 0) {this.min_flag = 1;return;}
             if(this.WindowState == FormWindowState.Normal)
@@ -1282,6 +1282,8 @@ namespace DshApp
                 // This hides the extension group and takes grpDebug.Height + 4 off the form
                 // height, whatever TEST_MODE was before.
                 this.menuOptionOff_Click(sender, e);
+                // Mono raises no SizeChanged when a minimized form is restored, only Activated.
+                this.Activated += new System.EventHandler(this.formMain_SizeChanged);
                 HSMS.DSH_set_form_log_handle(this.fLog.Handle, WM_DISP_MSG);
                 HSMS.DSH_set_form_handle(this.fLog.Handle, WM_DISP_DSHDR2);
                 this.cbCtrlCode.SelectedIndex = 1;
@@ -1356,6 +1358,8 @@ namespace DshApp
         public void formRScount_closed()
         {
             f_rs = null;
+            this.list_disp_flag = false;
+            this.btnGetListCount.Text = "ﾒｯｾｰｼﾞﾘｽﾄ表示";
         }
         /// <summary>
         /// Toggles the list window and places it at the left edge, just below the main form's
