@@ -1353,7 +1353,8 @@ namespace DshApp
 
         }
         /// <summary>
-        /// The list window calls this when it closes so that f_rs no longer refers to it.
+        /// The list window calls this when it closes so that f_rs no longer refers to it and the
+        /// button opens it again.
         /// </summary>
         public void formRScount_closed()
         {
