@@ -386,24 +386,26 @@ namespace Tests
             Ui.Click(m, "menuLogVisible");
             Assert.True(Ui.Run(() => m.fLog.Visible));
 
+            // Each height change is confirmed by the window manager a moment later.
             var panel = Get<GroupBox>("grpDebug");
-            int height = Ui.Run(() => m.Height);
-            Ui.Click(m, "menuOptionOn");
-            Ui.Run(() =>
+            Func<int> settled = () =>
             {
-                Assert.True(m.TEST_MODE && panel.Visible);
-                Assert.Equal(height + panel.Height + 4, m.Height);
-            });
+                Thread.Sleep(300);
+                return Ui.Run(() => m.Height);
+            };
+            int height = settled();
+            Ui.Click(m, "menuOptionOn");
+            Assert.Equal(height + Ui.Run(() => panel.Height) + 4, settled());
+            Ui.Run(() => Assert.True(m.TEST_MODE && panel.Visible));
             Ui.Click(m, "menuOptionOff");
+            Assert.Equal(height, settled());
             Ui.Run(() => Assert.False(m.TEST_MODE || panel.Visible));
             Ui.Run(() => Ui.Call(m, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.D)));
+            Assert.Equal(height + Ui.Run(() => panel.Height) + 4, settled());
             Ui.Run(() => Assert.True(m.TEST_MODE && panel.Visible));
             Ui.Run(() => Ui.Call(m, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.D)));
-            Ui.Run(() =>
-            {
-                Assert.False(m.TEST_MODE || panel.Visible);
-                Assert.Equal(height, m.Height);
-            });
+            Assert.Equal(height, settled());
+            Ui.Run(() => Assert.False(m.TEST_MODE || panel.Visible));
         }
 
         // C6
@@ -533,11 +535,8 @@ namespace Tests
                     m.Activate();
                 });
                 Assert.True(Ui.Wait(() => m.fLog.WindowState == FormWindowState.Normal && Ui.Get<int>(m, "min_flag") == 2));
-                Ui.Run(() =>
-                {
-                    Assert.Equal(Ui.Get<int>(m, "org_h"), m.Height);
-                    Assert.True(Get<GroupBox>("grpDebug").Visible);
-                });
+                Assert.True(Ui.Wait(() => m.Height == Ui.Get<int>(m, "org_h")));
+                Assert.True(Ui.Run(() => Get<GroupBox>("grpDebug").Visible));
             }
             finally
             {
