@@ -174,7 +174,7 @@ static int next_code(const unsigned char *text, int len, int pos)
     return (pos < len) ? (text[pos] >> 2) : ICODE_END;
 }
 
-/* big-endian text <-> host order, one element of size bytes */
+/* big-endian text <-> little-endian host, one element of size bytes */
 static void swap_copy(unsigned char *dst, const unsigned char *src, int size)
 {
     int i;
