@@ -501,11 +501,11 @@ int D_SendResponse(DSHMSG *msg, int trid)
  * passed its T3 with no reply, a request came in. The oldest of each kind goes first. */
 int D_PollDevice(int d, DSHMSG *msg, int *trid)
 {
-    int id, pass, found = 0;
+    int id, pass, found = 0, ret = check_device(d);
     long long now = now_ms();
     static const int codes[3] = { EI_SEND_OK, EI_TR_TIMEOUT, EI_POLL_TRUE };
 
-    if (check_device(d) < 0) return check_device(d);
+    if (ret < 0) return ret;
     if (!devices[d].started) return EI_DEVICE_NOT_OPENED;
     for (pass = 0; pass < 3 && found == 0; pass++) {
         for (id = 1; id <= MAX_TRID; id++) {
