@@ -471,15 +471,16 @@ namespace Tests
         {
             var m = Converter.EnsureStarted();
             var choice = Get<ComboBox>("cbCtrlCode");
+            Action<string> pick = caption => Ui.Run(() => choice.SelectedIndex = choice.Items.IndexOf(caption));
             try
             {
-                Ui.Run(() => choice.SelectedIndex = 0);
+                pick("Display");
                 Assert.NotEqual(0, Ui.Run(() => HSMS.D_GetDispControlCode()));
                 Assert.EndsWith("     log disp type = 0x001\r\n", Converter.LogText);
             }
             finally
             {
-                Ui.Run(() => choice.SelectedIndex = 1);
+                pick("No Display");
             }
             Assert.Equal(0, Ui.Run(() => HSMS.D_GetDispControlCode()));
             Assert.EndsWith("     log disp type = 0x000\r\n", Converter.LogText);

@@ -244,8 +244,8 @@ namespace DshApp
                     cbMsgSw.Items.Add("Header Display");
                     cbMsgSw.Items.Add("Header + Text Display");
                     cbCtrlCode.Items.Clear();
-                    cbCtrlCode.Items.Add("No Display");
                     cbCtrlCode.Items.Add("Display");
+                    cbCtrlCode.Items.Add("No Display");
                     break;
                 case JAPANESE_LANG:
                 default:
