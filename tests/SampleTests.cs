@@ -12,8 +12,8 @@ namespace Tests
 {
     /// <summary>
     /// The sample's jobs, each from a new main window started in the folder of its comm.def
-    /// (port 1 HSMS with device 1, T3 of 1 s). The converter is stopped first: both share the
-    /// one driver.
+    /// (port 1 HSMS with device 1, T3 of 45 s, so that a slow poll times nothing out). The
+    /// converter is stopped first: both share the one driver.
     /// </summary>
     public class SampleTests : IDisposable
     {
@@ -23,7 +23,7 @@ namespace Tests
         {
             Converter.StopIfStarted();
             Directory.SetCurrentDirectory(Converter.Bin);
-            File.WriteAllText("comm.def", "PORT 1 HSMS\nDEVICE 1 1 1\n");
+            File.WriteAllText("comm.def", "PORT 1 HSMS\nDEVICE 1 1 45\n");
             f = Ui.Run(() =>
             {
                 var s = new SampleForm();
@@ -108,7 +108,7 @@ namespace Tests
         {
             StartAll();
             Click("btnS1F13", "btnS5F1", "btnS6F11", "btnS2F31");
-            Assert.True(Ui.Wait(() => Log.Contains(" S2F0  recv")), Log);
+            Assert.True(Ui.Wait(() => Log.Contains(" S2F0  recv"), 15000), Log);
             string log = Log;
             Assert.Contains(" S1F13 received\n S1F14 send response 結果 =0\n", log);
             Assert.Contains(" S1F14  recv length=23\n <L 2\n   <B[1] = 0>\n   <L 2\n     <A[6] = \"DSH100\">\n", log);
@@ -123,6 +123,7 @@ namespace Tests
         [Fact]
         public void A_request_left_unanswered_past_T3_is_logged_as_timeout()
         {
+            File.WriteAllText("comm.def", "PORT 1 HSMS\nDEVICE 1 1 1\n");
             StartAll();
             Click("btnAutoPoll", "btnS1F13");
             Thread.Sleep(1300);
