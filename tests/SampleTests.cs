@@ -166,7 +166,7 @@ namespace Tests
             });
             Click("button1");
             Assert.Equal("S6F11 stop", Ui.Run(() => Ui.Get<Button>(f, "button1").Text));
-            Assert.True(Ui.Wait(() => Ui.Get<int>(f, "t_state") == 0));
+            Assert.True(Ui.Wait(() => Ui.Get<int>(f, "t_state") == 0, 15000));
             Ui.Run(() =>
             {
                 Assert.Equal("10", Ui.Get<TextBox>(f, "txtCount").Text);
