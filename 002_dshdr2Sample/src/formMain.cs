@@ -193,6 +193,7 @@ namespace dshdr2Sample
             if (R < 0)
             {
                 OutLog(" S5F1 PutItem error x = " + x.ToString());
+                Marshal.FreeCoTaskMem(smsg.buffer);
                 return;
             }
             R = dshdr2.D_SendRequest(device, ref smsg, ref s_trid);
@@ -287,6 +288,7 @@ namespace dshdr2Sample
             if (R < 0)
             {
                 OutLog(" S6F11 PutItem error x = " + x.ToString());
+                Marshal.FreeCoTaskMem(smsg.buffer);
                 return;
             }
             R = dshdr2.D_SendRequest(device, ref smsg, ref s_trid);
@@ -357,6 +359,7 @@ namespace dshdr2Sample
             if (R < 0)
             {
                 OutLog(" S6F11 PutItem error x = " + x.ToString());
+                Marshal.FreeCoTaskMem(smsg.buffer);
                 return;
             }
             R = dshdr2.D_SendRequest(device, ref smsg, ref s_trid);
@@ -382,6 +385,7 @@ namespace dshdr2Sample
             if (R < 0)
             {
                 OutLog(" S2F31 PutItem error x = " + x.ToString());
+                Marshal.FreeCoTaskMem(smsg.buffer);
                 return;
             }
             R = dshdr2.D_SendRequest(device, ref smsg, ref s_trid);
@@ -941,7 +945,7 @@ namespace dshdr2Sample
                             proc_flag = 1;
                             break;
                         default: 
-                            smsg.stream = 9; smsg.function = 11;
+                            smsg.stream = 9; smsg.function = 5;
                             est = dshdr2.D_SendResponse(ref smsg,trid);
                             if (est >= 0 && cbLog.SelectedIndex == 1)
                                 disp_msg_detail(ref smsg, S_MSG);
@@ -1251,6 +1255,7 @@ namespace dshdr2Sample
             if (R < 0)
             {
                 OutLog(" S6F11 PutItem error x = " + x.ToString());
+                Marshal.FreeCoTaskMem(smsg.buffer);
                 return;
             }
             R = dshdr2.D_SendRequest(device, ref smsg, ref s_trid);
@@ -1323,6 +1328,7 @@ namespace dshdr2Sample
             if (R < 0)
             {
                 OutLog(" S6F11 PutItem error x = " + x.ToString());
+                Marshal.FreeCoTaskMem(smsg.buffer);
                 return;
             }
             R = dshdr2.D_SendRequest(device, ref smsg, ref s_trid);
