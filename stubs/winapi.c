@@ -3,10 +3,11 @@
  * It is not Windows: it holds only the calls that the programs make, and each program's
  * .exe.config maps the two DLL names to libwinapi.so for Mono (os="!windows").
  *
- *   CreateMutex / GetLastError : a machine-wide named lock, held while the process lives.
+ *   CreateMutex                : a machine-wide named lock, held while the process lives.
  *   SendMessage                : hands the message at once to the window's WndProc through
  *                                Mono's own window system (System.Windows.Forms.XplatUI).
  */
+#include <errno.h>
 #include <stdio.h>
 #include <stdint.h>
 #include <string.h>
@@ -21,14 +22,14 @@
 
 #define ERROR_ALREADY_EXISTS 183
 
-static __thread int last_error = 0;
 static MonoMethod *send_method = NULL;
 
 /* ----------------------------------------------------------------------------
  * kernel32
  * The lock is a flock on /tmp/<name>.mutex. The descriptor is never closed, so the lock
  * lasts as long as the process. A second flock on a new descriptor fails while any living
- * process, this one included, holds it: then GetLastError answers ERROR_ALREADY_EXISTS.
+ * process, this one included, holds it: then the error is ERROR_ALREADY_EXISTS. The error is
+ * left in errno, which Mono hands to Marshal.GetLastWin32Error (SetLastError = true).
  * -------------------------------------------------------------------------- */
 void *CreateMutex(void *attr, int own, const char *name)
 {
@@ -38,16 +39,11 @@ void *CreateMutex(void *attr, int own, const char *name)
     snprintf(path, sizeof(path), "/tmp/%s.mutex", name);
     fd = open(path, O_RDWR | O_CREAT, 0666);
     if (fd < 0) {
-        last_error = 5;            /* ERROR_ACCESS_DENIED */
+        errno = 5;                 /* ERROR_ACCESS_DENIED */
         return NULL;
     }
-    last_error = (flock(fd, LOCK_EX | LOCK_NB) == 0) ? 0 : ERROR_ALREADY_EXISTS;
+    errno = (flock(fd, LOCK_EX | LOCK_NB) == 0) ? 0 : ERROR_ALREADY_EXISTS;
     return (void *)(intptr_t)(fd + 1);
-}
-
-int GetLastError(void)
-{
-    return last_error;
 }
 
 /* ----------------------------------------------------------------------------

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 using DshApp;
 using Xunit;
 
@@ -88,6 +89,23 @@ namespace Tests
             Assert.Equal(HSMS.ICODE_END, msg.next);
             Assert.Equal(-1, next(16));
             Marshal.FreeCoTaskMem(buff);
+            Marshal.FreeCoTaskMem(msg.buffer);
+        }
+
+        // C10
+        [Fact]
+        public void D_GetItem_gives_a_text_item_back_in_a_StringBuilder_or_a_char_array()
+        {
+            var msg = NewMessage();
+            HSMS.D_PutItem_A(ref msg, HSMS.ICODE_A, "ABCD", 4);
+            HSMS.D_PutItem_A(ref msg, HSMS.ICODE_A, "WXYZ", 4);
+            HSMS.D_InitItemGet(ref msg);
+            var text = new StringBuilder("........", 16);
+            Assert.Equal(4, HSMS.D_GetItem_A(ref msg, HSMS.ICODE_A, text, 16));
+            Assert.Equal("ABCD....", text.ToString());
+            char[] chars = new char[4];
+            Assert.Equal(4, HSMS.D_GetItem(ref msg, HSMS.ICODE_A, chars, 4));
+            Assert.Equal("WXYZ", new string(chars));
             Marshal.FreeCoTaskMem(msg.buffer);
         }
 

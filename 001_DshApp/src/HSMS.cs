@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
@@ -207,7 +208,7 @@ namespace DshApp
         public static extern int D_GetItem(ref DSHMSG msg, int icode, ref byte data, int size);
         /***** ITEM INFO******/
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
-        public static extern int D_GetItem(ref DSHMSG msg, int icode, char[] data, int size);
+        public static extern int D_GetItem(ref DSHMSG msg, int icode, [Out] char[] data, int size);
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
         public static extern int D_GetItem(ref DSHMSG msg, int icode, ref short data, int size);
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
@@ -225,14 +226,14 @@ namespace DshApp
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
         public static extern int D_GetItem(ref DSHMSG msg, int icode, ref double data, int size);
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
-        public static extern int D_GetItem(ref DSHMSG msg, int icode, String data, int size);
+        public static extern int D_GetItem(ref DSHMSG msg, int icode, StringBuilder data, int size);
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
         public static extern int D_GetItem(ref DSHMSG msg, int icode, ref Boolean data, int size);
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
         public static extern int D_GetItem(ref DSHMSG msg, int icode, IntPtr data, int size);
         
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
-        public static extern int D_GetItem_A(ref DSHMSG msg, int icode, string data, int size);
+        public static extern int D_GetItem_A(ref DSHMSG msg, int icode, StringBuilder data, int size);
         [DllImport("dshdr2_conv.dll", EntryPoint = "_D_GetItem@16", CharSet = CharSet.Ansi)]
         public static extern int D_GetItem_B(ref DSHMSG msg, int icode, ref byte data, int size);
         /// <summary>

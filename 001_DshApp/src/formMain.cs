@@ -50,7 +50,7 @@ namespace DshApp
         private const int WS_MINIMIZE = 1;
         private const int WS_MAXIMIZE = 2;
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         public static extern IntPtr CreateMutex(IntPtr attr, bool own, String name);
         [DllImport("kernel32.dll")]
         public static extern int GetLastError();
@@ -745,7 +745,7 @@ namespace DshApp
         {
             string name = "DSHCONVERTER_MUTEX";
             app_mutex = CreateMutex( IntPtr.Zero, true, name);
-		    int err = GetLastError();
+		    int err = Marshal.GetLastWin32Error();
             if(err == formMain.ERROR_ALREADY_EXISTS){
                 return true;
             }
@@ -1195,7 +1195,7 @@ namespace DshApp
 	    {
 		    if(para == "NORMAL")	{return formMain.WS_NORMAL;  }
 		    if(para == "MINIMIZED")	{return formMain.WS_MINIMIZE;}
-		    if(para == "MAXMIZED")	{return formMain.WS_MAXIMIZE;}
+		    if(para == "MAXIMIZED")	{return formMain.WS_MAXIMIZE;}
 		    return -1;
 	    }
 	

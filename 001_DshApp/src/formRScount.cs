@@ -32,9 +32,8 @@ namespace DshApp
 			// reference.
 			fm = (formMain)formMain.fm;
 			this.Left =	fm.Left;
-			// Left matches the main window, but Top uses only the main window's height, not its
-			// bottom edge.
-			this.Top = (int)fm.Height;
+			// Left matches the main window, and Top is the main window's bottom edge.
+			this.Top = fm.Top + (int)fm.Height;
 
 			// 500 ms gives two refreshes a second.
 			timer_list.Interval = 500;
