@@ -52,8 +52,6 @@ namespace DshApp
 
         [DllImport("kernel32.dll", SetLastError = true)]
         public static extern IntPtr CreateMutex(IntPtr attr, bool own, String name);
-        [DllImport("kernel32.dll")]
-        public static extern int GetLastError();
         static int sys_err=0;
         static IntPtr app_mutex = IntPtr.Zero;
         static formRScount f_rs = null;
