@@ -21,8 +21,7 @@ namespace DshApp
         public const int ICODE_L = 0;
         /// <summary>
         /// These values go to the driver unchanged as icode arguments and are compared with
-        /// smsg.next. ic_name_tab and icode_tab in GetItemCodeSize repeat them, so changing one
-        /// means updating all three.
+        /// smsg.next. ic_name_tab and icode_tab in GetItemCodeSize list them by name.
         /// </summary>
         public const int ICODE_A = 16;
         public const int ICODE_J = 17;
@@ -546,21 +545,19 @@ namespace DshApp
 
         
         /// <summary>
-        /// Fills ic_name_tab slot by slot. Slots 0, 3 and 4 use the literals 0, 8 and 9, which
-        /// equal ICODE_L, ICODE_B and ICODE_BOOLEAN, so changing those constants will not update
-        /// these slots.
+        /// Fills ic_name_tab slot by slot.
         /// </summary>
         public static void init_icode_name()
         {
-            ic_name_tab[0].icode = (0);
+            ic_name_tab[0].icode = (ICODE_L);
             ic_name_tab[0].iname = ("L");
             ic_name_tab[1].icode = (ICODE_A);
             ic_name_tab[1].iname = ("A");
             ic_name_tab[2].icode = (ICODE_J);
             ic_name_tab[2].iname = ("J");
-            ic_name_tab[3].icode = (8);
+            ic_name_tab[3].icode = (ICODE_B);
             ic_name_tab[3].iname = ("B");
-            ic_name_tab[4].icode = (9);
+            ic_name_tab[4].icode = (ICODE_BOOLEAN);
             // The name given here is "BOOL", not "BOOLEAN".
             ic_name_tab[4].iname = ("BOOL");
             ic_name_tab[5].icode = (ICODE_I1);
@@ -620,9 +617,9 @@ namespace DshApp
         /// </summary>
         public static int GetItemCodeSize(ref DSHMSG smsg, ref int icode)
         {
-            // Holds the same codes as ic_name_tab except ICODE_END, and in the same order, with
-            // ICODE_L written as 0. Probe order matters if more than one code could report a size.
-            int[] icode_tab ={0, ICODE_A, ICODE_J, ICODE_B, ICODE_BOOLEAN,ICODE_I1, ICODE_I2, ICODE_I4,ICODE_I8,
+            // Holds the same codes as ic_name_tab except ICODE_END, and in the same order. Probe
+            // order matters if more than one code could report a size.
+            int[] icode_tab ={ICODE_L, ICODE_A, ICODE_J, ICODE_B, ICODE_BOOLEAN,ICODE_I1, ICODE_I2, ICODE_I4,ICODE_I8,
             ICODE_U1,ICODE_U2,ICODE_U4,ICODE_U8,ICODE_F4,ICODE_F8};
             int i;
             int ret = 0;

@@ -46,8 +46,7 @@ namespace DshApp {
 
 			labService.Text = CONVERTER_NAME;
 			labDshdr2.Text = DRIVER_NAME;
-			// 1 is formLog.ENGLISH_LANG.
-			if(lang == 1) {
+			if(lang == formLog.ENGLISH_LANG) {
 				t_service.Text = "Created Time " + get_time_stamp(formMain.fm.BASE_DIR, CONVERTER_NAME);
 				t_dshdr2.Text = "Created Time " + get_time_stamp(formMain.fm.BASE_DIR, DRIVER_NAME);
 			} else {

@@ -251,7 +251,7 @@ namespace DshApp {
 			switch(m.Msg) {
 				// WParam points to an ANSI string that log() frees as soon as SendMessage returns.
 				// It must be copied here. LParam is the kind.
-				case 0xbbc:
+				case wm_msg.WM_logMain:
 					//WM_USER+4(0xbbc):Message(0xbb8)+ Data Kind
 					//---Data analysis
 					pt = m.WParam;
@@ -287,7 +287,7 @@ namespace DshApp {
 					labCount.Text = log_count.ToString();
 					break;
 
-				case 0xbb9:		// type 1 --All
+				case wm_msg.WM_log:		// type 1 --All
 					pt = m.WParam;
 					buffer = Marshal.PtrToStringAnsi(pt);
 					dt = DateTime.Now;
@@ -306,7 +306,7 @@ namespace DshApp {
 				// Always written to the file. It is shown only when the flag is nonzero. With flag
 				// 1, only text starting with "PT-0" is shown, along with anything shorter than 4
 				// characters.
-				case 0xbba:		// type 2 --LOG
+				case wm_msg.WM_log_msg:		// type 2 --LOG
 					pt = m.WParam;
 					buffer = Marshal.PtrToStringAnsi(pt);
 					dt = DateTime.Now;
@@ -404,7 +404,7 @@ namespace DshApp {
 			lock(syncObjectLog) {
 				//スレッドセーフなログ
 				IntPtr pt = Marshal.StringToCoTaskMemAnsi(str);
-				WinAPI.SendMessage(h, 0xbbc, pt, kind);
+				WinAPI.SendMessage(h, wm_msg.WM_logMain, pt, kind);
 				Marshal.FreeCoTaskMem(pt);
 			}
 		}
