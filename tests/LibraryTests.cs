@@ -114,17 +114,17 @@ namespace Tests
         public void DshList_is_a_fixed_size_FIFO_that_refuses_when_full_and_gives_zero_when_empty()
         {
             var list = new DshList(3);
-            Assert.Equal(0, list.put(1));
-            Assert.Equal(0, list.put(2));
-            Assert.Equal(0, list.put(3));
-            Assert.Equal(-1, list.put(4));
+            Assert.Equal(0, list.put((IntPtr)1));
+            Assert.Equal(0, list.put((IntPtr)2));
+            Assert.Equal(0, list.put((IntPtr)3));
+            Assert.Equal(-1, list.put((IntPtr)4));
             Assert.Equal(1L, (long)list.get());
-            Assert.Equal(0, list.put(4));
+            Assert.Equal(0, list.put((IntPtr)4));
             Assert.Equal(2L, (long)list.get());
             Assert.Equal(3L, (long)list.get());
             Assert.Equal(4L, (long)list.get());
             Assert.Equal(0L, (long)list.get());
-            list.put(5);
+            list.put((IntPtr)5);
             list.clear();
             Assert.Equal(0L, (long)list.get());
         }
@@ -160,8 +160,8 @@ namespace Tests
             try
             {
                 DshMemory.init_alloc_list();
-                DshMemory.put_intptr(11, 7);
-                DshMemory.put_intptr(22, 8);
+                DshMemory.put_intptr((IntPtr)11, 7);
+                DshMemory.put_intptr((IntPtr)22, 8);
                 DshMemory.rls_intptr((IntPtr)11, 0);
                 DshMemory.rls_intptr((IntPtr)33, 0);
                 Assert.Equal(1, DshMemory.get_max_count_used());

@@ -11,7 +11,7 @@ namespace DshApp
     {
         int size = 0;
         int count = 0;
-        IntPtr[]? list;
+        IntPtr[] list;
         int pptr = 0;
         int gptr = 0;
         private object syncObject = new object();
@@ -19,13 +19,13 @@ namespace DshApp
         public DshList(int size)
         {
             this.size = size;
-            Array.Resize<nint>(ref list, size);
+            Array.Resize<IntPtr>(ref list, size);
         }
         ~DshList()
         {
             clear();
         }
-        public int put(nint ptr)
+        public int put(IntPtr ptr)
         {
             int result = 0;
             Monitor.Enter(syncObject);

@@ -11,7 +11,7 @@ namespace DshApp
         static public bool DEBUG_MEM_DUMP = false;
         static private int busy_count = 0;
         static private int max_count_used = 0;
-        static private object syncObjectMem = new();
+        static private object syncObjectMem = new object();
         static public void set_DEBUG_MEM_MODE(bool f)
         {
             DEBUG_MEM_MODE = f;
@@ -20,7 +20,7 @@ namespace DshApp
         {
             DEBUG_MEM_DUMP = f;
         }
-        static public void memory_ptr_copy(nint dst, nint src, int length)
+        static public void memory_ptr_copy(IntPtr dst, IntPtr src, int length)
         {
             if (length > 0)
             {
@@ -31,9 +31,9 @@ namespace DshApp
                 Marshal.Copy(tmp, 0, dst, length);
             }
         }
-        static public nint memory_new_ptr_copy(nint src, int length)
+        static public IntPtr memory_new_ptr_copy(IntPtr src, int length)
         {
-            nint dst = IntPtr.Zero;
+            IntPtr dst = IntPtr.Zero;
 
             if (length > 0)
             {
@@ -49,7 +49,7 @@ namespace DshApp
         }
 
         private const int MAX_ALLOC_LIST = 40000;
-        static nint[] alloc_list;
+        static IntPtr[] alloc_list;
         static int[] pos_list;
         /// <summary>
         /// Call this after DEBUG_MEM_MODE is turned on and before any put_intptr, because the
@@ -77,7 +77,7 @@ namespace DshApp
         /// DEBUG_MEM_MODE. IntPtr.Zero marks a free slot, so a zero pointer cannot be tracked. When
         /// all slots are taken, nothing is recorded.
         /// </summary>
-        static public void put_intptr(nint ptr, int pos)
+        static public void put_intptr(IntPtr ptr, int pos)
         {
             if (!DEBUG_MEM_MODE)
             {
@@ -116,7 +116,6 @@ namespace DshApp
             }
             lock_mem();
 
-            bool f = false;
             for (int i = 0; i < MAX_ALLOC_LIST; i++)
             {
                 if (alloc_list[i] == ptr)
@@ -124,7 +123,6 @@ namespace DshApp
                     alloc_list[i] = IntPtr.Zero;
                     pos_list[i] = 0;
                     busy_count--;
-                    f = true;
                     break;
                 }
             }

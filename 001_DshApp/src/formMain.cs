@@ -676,7 +676,6 @@ namespace DshApp
             btnStop.Enabled  = false;
 
             btnStart.Focus();
-            bool lampHsmsFocus = this.lampHSMS.Focused;
 
             HSMS.DSH_SetMemLeakCkFlag(MEM_CK_DSHDR2);
 
@@ -830,7 +829,6 @@ namespace DshApp
                 return -1;
             }
             string errMsg = "";
-            DateTime start_time 	= System.DateTime.Now;
             errMsg   = "HSMS_PORT";
             ret = HSMS.D_StartPort(HOST_PORT);
             if (ret < 0) {
@@ -1047,7 +1045,7 @@ namespace DshApp
             {
                 strmR = new StreamReader(language_file);
                 String s = strmR.ReadLine();
-                string st = ((string)s == null)? "0"   : s;
+                string st = (s == null)? "0"   : s;
                 int wk = System.Convert.ToInt32(st);
                 if(wk != 0){
                     ret = ENGLISH_LANG;
@@ -1108,18 +1106,17 @@ namespace DshApp
             {
                 ret = 0;
                 cnt ++;
-                String line = (String)s;
+                String line = s;
                 s = s.Trim();
                 if(s.Length != 0)
                 {
-                    string s2 = s.Substring(0, Math.Min(2, s.Length));
-                    string s3 = s2.Substring(0, 1);
+                    string s3 = s.Substring(0, 1);
                     if(s3 != "#")
                     {
                         String[] split = s.Split(delimiter);
                         if(split.Length == 2){
-                            String str_cmd   =   (String)split[0];
-                            String str_para  =   (String)split[1];
+                            String str_cmd   =   split[0];
+                            String str_para  =   split[1];
                             str_cmd = str_cmd.ToUpper().Trim();
                             str_para= str_para.ToUpper().Trim();
                             int kubun = this.getCommandIndex(str_cmd);
@@ -1175,8 +1172,8 @@ namespace DshApp
 	    {
 		    // The table ends at the "" entry. Each key's position must equal its CMD_ constant, or
 		    // keys are routed to the wrong case.
-		    for(int i=0 ; (String)cmd_table[i] != "" ; i ++){
-			    if(cmd == (String)cmd_table[i]){
+		    for(int i=0 ; cmd_table[i] != "" ; i ++){
+			    if(cmd == cmd_table[i]){
 				    return i;
 			    }
 		    }

@@ -30,10 +30,10 @@ namespace DshApp
 		{
 			// Fetched from formMain.fm at load time, and the closing handler calls back into this
 			// reference.
-			fm = (formMain)formMain.fm;
+			fm = formMain.fm;
 			this.Left =	fm.Left;
 			// Left matches the main window, and Top is the main window's bottom edge.
-			this.Top = fm.Top + (int)fm.Height;
+			this.Top = fm.Top + fm.Height;
 
 			// 500 ms gives two refreshes a second.
 			timer_list.Interval = 500;
