@@ -171,22 +171,22 @@ namespace dshdr2Sample
             int x = 0;
             DSHMSG smsg = new DSHMSG();
             setup_dshmsg_for_send(ref smsg, 5, 1, 1);
-            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 3);
+            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 3);
             if (R >= 0)
             {
                 x++;
-                byte s6f3 = 129;
-                R = dshdr2.D_PutItem_B(ref smsg, 8, ref s6f3, 1);
+                byte alcd = 129;
+                R = dshdr2.D_PutItem_B(ref smsg, dshdr2.ICODE_B, ref alcd, 1);
                 if (R >= 0)
                 {
                     x++;
-                    uint ceid = 4660;
-                    R = dshdr2.D_PutItem_U4(ref smsg, 44, ref ceid, 1);
+                    uint alid = 4660;
+                    R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref alid, 1);
                     if (R >= 0)
                     {
                         x++;
                         string str1 = "ALTX------123456789012345678901234567890";
-                        R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                        R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                     }
                 }
             }
@@ -214,64 +214,64 @@ namespace dshdr2Sample
             int x = 0;
             DSHMSG smsg = new DSHMSG();
             setup_dshmsg_for_send(ref smsg, 6, 11, 1);
-            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 3);
+            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 3);
             if (R >= 0)
             {
                 x++;
                 uint dataid = 345;
-                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref dataid, 1);
+                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref dataid, 1);
                 if (R >= 0)
                 {
                     x++;
-                    uint s6f3 = 3000000;
-                    R = dshdr2.D_PutItem_U4(ref smsg, 44, ref s6f3, 1);
+                    uint ceid = 3000000;
+                    R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref ceid, 1);
                     if (R >= 0)
                     {
                         x++;
-                        R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 1);
+                        R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 1);
                         if (R >= 0)
                         {
                             x++;
-                            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 2);//L,2
+                            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 2);//L,2
                             if (R >= 0)
                             {
                                 x++;
-                                uint ceid = 2011;
-                                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref ceid, 1);
+                                uint rptid = 2011;
+                                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref rptid, 1);
                                 if (R >= 0)
                                 {
                                     x++;
-                                    R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 7);      //L,7
+                                    R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 7);      //L,7
 
                                     if (R >= 0)
                                     {
                                         x++;
                                         string str1 = "MSGx------123456789012345678901234567890";
-                                        R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                        R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                         if (R >= 0)
                                         {
                                             str1 = "MSGx------123456789012345678901234567890";
-                                            R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                            R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                             if (R >= 0)
                                             {
                                                 str1 = "MSGx------123456789012345678901234567890";
-                                                R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                 if (R >= 0)
                                                 {
                                                     str1 = "MSGx------123456789012345678901234567890";
-                                                    R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                    R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                     if (R >= 0)
                                                     {
                                                         str1 = "MSGx------123456789012345678901234567890";
-                                                        R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                        R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                         if (R >= 0)
                                                         {
                                                             str1 = "MSGx------123456789012345678901234567890";
-                                                            R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                            R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                             if (R >= 0)
                                                             {
                                                                 int item = 123456789;
-                                                                R = dshdr2.D_PutItem_I4(ref smsg, 28, ref item, 1);
+                                                                R = dshdr2.D_PutItem_I4(ref smsg, dshdr2.ICODE_I4, ref item, 1);
                                                             }
                                                         }
                                                     }
@@ -311,43 +311,43 @@ namespace dshdr2Sample
             // <L,2>
             //   <U4 2011>
             //   <L,2> <A[40] "MSGx-----..."> <I4 123456789>
-            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 3);
+            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 3);
             if (R >= 0)
             {
                 x++;
                 uint dataid = 345;
-                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref dataid, 1);
+                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref dataid, 1);
                 if (R >= 0)
                 {
                     x++;
-                    uint s6f3 = 3000000;
-                    R = dshdr2.D_PutItem_U4(ref smsg, 44, ref s6f3, 1);
+                    uint ceid = 3000000;
+                    R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref ceid, 1);
                     if (R >= 0)
                     {
                         x++;
-                        R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 1);
+                        R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 1);
                         if (R >= 0)
                         {
                             x++;
-                            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 2);//L,2
+                            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 2);//L,2
                             if (R >= 0)
                             {
                                 x++;
-                                uint ceid = 2011;
-                                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref ceid, 1);
+                                uint rptid = 2011;
+                                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref rptid, 1);
                                 if (R >= 0)
                                 {
                                     x++;
-                                    R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 2);      //L,2
+                                    R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 2);      //L,2
                                     if (R >= 0)
                                     {
                                         x++;
                                         string str1 = "MSGx------123456789012345678901234567890";
-                                        R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                        R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                         if (R >= 0)
                                         {
                                             int item = 123456789;
-                                            R = dshdr2.D_PutItem_I4(ref smsg, 28, ref item, 1);
+                                            R = dshdr2.D_PutItem_I4(ref smsg, dshdr2.ICODE_I4, ref item, 1);
                                         }
                                     }
                                 }
@@ -381,7 +381,7 @@ namespace dshdr2Sample
             DSHMSG smsg = new DSHMSG();
             setup_dshmsg_for_send(ref smsg, 2, 31, 1);
             string str1 = "2009011211344502"; //16 ﾊﾞｲﾄ
-            R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 16);
+            R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 16);
             if (R < 0)
             {
                 OutLog(" S2F31 PutItem error x = " + x.ToString());
@@ -416,7 +416,7 @@ namespace dshdr2Sample
             int R = dshdr2.D_PollDevice(device, ref pmsg, ref p_trid);
             switch (R)
             {
-                case 1:
+                case dshdr2.EI_POLL_TRUE:
                     pmsg.buffer = Marshal.AllocCoTaskMem(pmsg.length+10); // 念のため
                     pmsg.length = pmsg.length + 10; //念のため
                     R = dshdr2.D_Receive(p_trid, ref pmsg);
@@ -427,7 +427,7 @@ namespace dshdr2Sample
                     reqmsg_proc(p_trid, ref pmsg);
                     Marshal.FreeCoTaskMem(pmsg.buffer);
                     break;
-                case 2:
+                case dshdr2.EI_SEND_OK:
                     OutLog(" D_SendRequest() = OK(poll)");
                     pmsg.buffer = Marshal.AllocCoTaskMem(pmsg.length+10);
                     pmsg.length = pmsg.length + 10;
@@ -438,7 +438,7 @@ namespace dshdr2Sample
                         disp_msg_detail(ref pmsg, R_MSG);
                     Marshal.FreeCoTaskMem(pmsg.buffer);
                     break;
-                case -14:
+                case dshdr2.EI_TR_TIMEOUT:
                     OutLog(" T3 timeout");
                     dshdr2.D_FreeTrid(p_trid);
                     break;
@@ -477,7 +477,7 @@ namespace dshdr2Sample
             level = 0;
             while (finished == 0){
                 switch(rmsg.next){
-                    case 0:{//0:L
+                    case dshdr2.ICODE_L:{
                         int item_L = disp_L(ref rmsg);
                         if ( item_L>0){
                             level++;
@@ -487,50 +487,50 @@ namespace dshdr2Sample
                         else if ( item_L == 0)
                              ck_level();
                         break;}
-                    case 8://8:B
+                    case dshdr2.ICODE_B:
                         disp_B(ref rmsg); ck_level();
                         break;
-                    case 16://16:A
+                    case dshdr2.ICODE_A:
                         disp_A(ref rmsg); ck_level();
                         break;
-                    case 17://17:J
+                    case dshdr2.ICODE_J:
                         disp_J(ref rmsg); ck_level();
                         break;
-                    case 9://9:BOOL
+                    case dshdr2.ICODE_BOOLEAN:
 
                         disp_BOOL(ref rmsg); ck_level();
                         break;
-                    case 25://25: I1
+                    case dshdr2.ICODE_I1:
                         disp_I1(ref rmsg);  ck_level();
                         break;
-                    case 26: //26; I2
+                    case dshdr2.ICODE_I2:
                         disp_I2(ref rmsg); ck_level();
                         break;
-                    case 28: //28; I4
+                    case dshdr2.ICODE_I4:
                         disp_I4(ref rmsg); ck_level();
                         break;
-                    case 24: //24; I8
+                    case dshdr2.ICODE_I8:
                         disp_I8(ref rmsg); ck_level();
                         break;
-                    case 41://41: U1
+                    case dshdr2.ICODE_U1:
                         disp_U1(ref rmsg); ck_level();
                         break;
-                    case 42://42: U2
+                    case dshdr2.ICODE_U2:
                         disp_U2(ref rmsg); ck_level();
                         break;
-                    case 44://44; U4
+                    case dshdr2.ICODE_U4:
                         disp_U4(ref rmsg); ck_level();
                         break;
-                    case 40://40; U8
+                    case dshdr2.ICODE_U8:
                         disp_U8(ref rmsg); ck_level();
                         break;
-                    case 36://36: F4
+                    case dshdr2.ICODE_F4:
                         disp_F4(ref rmsg); ck_level();
                         break;
-                    case 32://32; F8
+                    case dshdr2.ICODE_F8:
                         disp_F8(ref rmsg); ck_level();
                         break;
-                    case 61://61
+                    case dshdr2.ICODE_END:
                         finished = 1;
                         break;
                     default:
@@ -935,8 +935,8 @@ namespace dshdr2Sample
                         case 1:
                             OutLog(" S5F1 received");
                             smsg.function = 2;
-                            byte str1 = 0;
-                            dshdr2.D_PutItem_B(ref smsg, 8, ref str1, 1);
+                            byte ackc5 = 0;
+                            dshdr2.D_PutItem_B(ref smsg, dshdr2.ICODE_B, ref ackc5, 1);
                             est = dshdr2.D_SendResponse( ref smsg,trid);
                             if (est >= 0 && cbLog.SelectedIndex == 1)
                                 disp_msg_detail(ref smsg, S_MSG);
@@ -961,8 +961,8 @@ namespace dshdr2Sample
                         case 11:
                             OutLog(" S6F11 received");
                             smsg.function = 12;
-                            byte str1 = 0;
-                            dshdr2.D_PutItem_B(ref smsg, 8, ref str1, 1);
+                            byte ackc6 = 0;
+                            dshdr2.D_PutItem_B(ref smsg, dshdr2.ICODE_B, ref ackc6, 1);
                             est = dshdr2.D_SendResponse(ref smsg,trid);
                             if (est >= 0 && cbLog.SelectedIndex == 1)
                                 disp_msg_detail(ref smsg, S_MSG);
@@ -1008,25 +1008,25 @@ namespace dshdr2Sample
             smsg.wbit = 0;
             int R = 0;
             int x = 0;
-            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 2);//L,2
+            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 2);//L,2
             if (R >= 0)
             {
                 x++;
-                byte moder = 0;
-                R = dshdr2.D_PutItem_B(ref smsg, 8, ref moder, 1); //<B 0> 
+                byte commack = 0;
+                R = dshdr2.D_PutItem_B(ref smsg, dshdr2.ICODE_B, ref commack, 1); //<B 0> 
                 if (R >= 0)
                 {
-                    R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 2);//L,2
+                    R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 2);//L,2
                     if (R >= 0)
                     {
                         x++;
                         string devicetype = "DSH100"; //MDLN
-                        R = dshdr2.D_PutItem_A(ref smsg, 16, devicetype, 6);
+                        R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, devicetype, 6);
                         if (R >= 0)
                         {
                             x++;
                             string version = "VER2.00";
-                            R = dshdr2.D_PutItem_A(ref smsg, 16, version, 6);
+                            R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, version, 6);
                         }
                     }
                 }
@@ -1181,64 +1181,64 @@ namespace dshdr2Sample
             int x = 0;
             DSHMSG smsg = new DSHMSG();
             setup_dshmsg_for_send(ref smsg, 6, 11, 1);
-            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 3);
+            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 3);
             if (R >= 0)
             {
                 x++;
                 uint dataid = 345;
-                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref dataid, 1);
+                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref dataid, 1);
                 if (R >= 0)
                 {
                     x++;
-                    uint s6f3 = 3000000;
-                    R = dshdr2.D_PutItem_U4(ref smsg, 44, ref s6f3, 1);
+                    uint ceid = 3000000;
+                    R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref ceid, 1);
                     if (R >= 0)
                     {
                         x++;
-                        R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 1);
+                        R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 1);
                         if (R >= 0)
                         {
                             x++;
-                            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 2);//L,2
+                            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 2);//L,2
                             if (R >= 0)
                             {
                                 x++;
-                                uint ceid = 2011;
-                                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref ceid, 1);
+                                uint rptid = 2011;
+                                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref rptid, 1);
                                 if (R >= 0)
                                 {
                                     x++;
-                                    R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 7);      //L,7
+                                    R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 7);      //L,7
 
                                     if (R >= 0)
                                     {
                                         x++;
                                         string str1 = "MSGx------123456789012345678901234567890";
-                                        R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                        R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                         if (R >= 0)
                                         {
                                             str1 = "MSGx------123456789012345678901234567890";
-                                            R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                            R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                             if (R >= 0)
                                             {
                                                 str1 = "MSGx------123456789012345678901234567890";
-                                                R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                 if (R >= 0)
                                                 {
                                                     str1 = "MSGx------123456789012345678901234567890";
-                                                    R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                    R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                     if (R >= 0)
                                                     {
                                                         str1 = "MSGx------123456789012345678901234567890";
-                                                        R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                        R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                         if (R >= 0)
                                                         {
                                                             str1 = "MSGx------123456789012345678901234567890";
-                                                            R = dshdr2.D_PutItem_A(ref smsg, 16, str1, 40);
+                                                            R = dshdr2.D_PutItem_A(ref smsg, dshdr2.ICODE_A, str1, 40);
                                                             if (R >= 0)
                                                             {
                                                                 int item = 123456789;
-                                                                R = dshdr2.D_PutItem_I4(ref smsg, 28, ref item, 1);
+                                                                R = dshdr2.D_PutItem_I4(ref smsg, dshdr2.ICODE_I4, ref item, 1);
                                                             }
                                                         }
                                                     }
@@ -1274,35 +1274,35 @@ namespace dshdr2Sample
             int block_n, j, k,block_x;
             DSHMSG smsg = new DSHMSG();
             setup_dshmsg_for_send(ref smsg, 6, 11, 1);
-            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 3);
+            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 3);
             if (R >= 0)
             {
                 x++;
                 uint dataid = 345;
-                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref dataid, 1);
+                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref dataid, 1);
                 if (R >= 0)
                 {
                     x++;
-                    uint s6f3 = 3000000;
-                    R = dshdr2.D_PutItem_U4(ref smsg, 44, ref s6f3, 1);
+                    uint ceid = 3000000;
+                    R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref ceid, 1);
                     if (R >= 0)
                     {
                         x++;
-                        R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 1);
+                        R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 1);
                         if (R >= 0)
                         {
                             x++;
-                            R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, 2);//L,2
+                            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, 2);//L,2
                             if (R >= 0)
                             {
                                 x++;
-                                uint ceid = 2011;
-                                R = dshdr2.D_PutItem_U4(ref smsg, 44, ref ceid, 1);
+                                uint rptid = 2011;
+                                R = dshdr2.D_PutItem_U4(ref smsg, dshdr2.ICODE_U4, ref rptid, 1);
                                 if (R >= 0)
                                 {
                                     x++;
                                     block_n = bn / BLOCK_SIZE;
-                                    R = dshdr2.D_PutItem(ref smsg, 0, IntPtr.Zero, block_n +1);      //L,block_n + 1
+                                    R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_L, IntPtr.Zero, block_n +1);      //L,block_n + 1
                                     if (R >= 0)
                                     {
                                         x++;
@@ -1313,11 +1313,11 @@ namespace dshdr2Sample
                                                 item[k] = (byte)(block_x + 48);
                                             }
 
-                                            R = dshdr2.D_PutItem(ref smsg, 16, ref item[0], BLOCK_SIZE); // 256文字
+                                            R = dshdr2.D_PutItem(ref smsg, dshdr2.ICODE_A, ref item[0], BLOCK_SIZE); // 256文字
                                         }
 
                                         int item4 = 123456789;
-                                        R = dshdr2.D_PutItem_I4(ref smsg, 28, ref item4, 1);
+                                        R = dshdr2.D_PutItem_I4(ref smsg, dshdr2.ICODE_I4, ref item4, 1);
                                     }
                                 }
                             }
