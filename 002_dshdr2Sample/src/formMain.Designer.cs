@@ -114,7 +114,7 @@ namespace dshdr2Sample
             this.btnErase.TabIndex = 9;
             this.btnErase.Text = "ログ画面の消去";
             this.btnErase.UseVisualStyleBackColor = true;
-            this.btnErase.Click += new System.EventHandler(this.ｂｔｎErase_Click);
+            this.btnErase.Click += new System.EventHandler(this.btnErase_Click);
             // 
             // btnPollDevice
             // 
@@ -464,7 +464,7 @@ namespace dshdr2Sample
             this.Controls.Add(this.btnStartDriver);
             this.Name = "formMain";
             this.Text = ".Net c#2008 DSHDR2 HSMS-SS通信ﾄﾞﾗｲﾊﾞｰ\u3000ﾌﾟﾛｸﾞﾗﾑｻﾝﾌﾟﾙ";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.formMain_Load);
             this.ResizeEnd += new System.EventHandler(this.formMain_ResizeEnd);
             this.ResumeLayout(false);
             this.PerformLayout();

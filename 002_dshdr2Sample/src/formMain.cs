@@ -50,7 +50,7 @@ namespace dshdr2Sample
             Application.Run(new formMain());
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void formMain_Load(object sender, EventArgs e)
         {
             Top = 0;
             Left = 0;
@@ -1071,7 +1071,7 @@ namespace dshdr2Sample
             OutLog(" 空きtrid数 = " + trid_free_count.ToString());
         }
 
-        private void ｂｔｎErase_Click(object sender, EventArgs e)
+        private void btnErase_Click(object sender, EventArgs e)
         {
             txtLog.Text = "";
         }
