@@ -399,8 +399,7 @@ namespace dshdr2Sample
         private void setup_dshmsg_for_send(ref DSHMSG smsg,uint s,uint f,uint wbit)
         {
             Array.Resize(ref rbuff, 1048576 + 4096);
-            System.IntPtr ptr1 = Marshal.AllocCoTaskMem(1048576 + 4096);
-            smsg.buffer = ptr1;
+            smsg.buffer = Marshal.AllocCoTaskMem(1048576 + 4096);
             smsg.length = 1048576 + 4096;
             smsg.wbit = wbit;
             smsg.stream = s;
