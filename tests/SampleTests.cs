@@ -102,6 +102,20 @@ namespace Tests
             Assert.Contains(" S2F31  send length=1052672\n <A[16] = \"2009011211344502\">\n", log);
         }
 
+        // D4
+        [Fact]
+        public void A_bulk_message_too_big_for_the_send_buffer_is_logged_as_a_put_error_and_not_sent()
+        {
+            StartAll();
+            Ui.Run(() =>
+            {
+                Ui.Get<ComboBox>(f, "cbLog").SelectedIndex = 0;
+                Ui.Get<ComboBox>(f, "cbAn").SelectedIndex = 6;
+            });
+            Click("btn64K");
+            Assert.EndsWith(" D_StartDeveice(1) = 0\n S6F11 PutItem error x = 7\n", Log);
+        }
+
         // D5
         [Fact]
         public void Polling_answers_each_request_and_frees_each_reply()

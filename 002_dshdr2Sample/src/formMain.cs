@@ -1305,7 +1305,7 @@ namespace dshdr2Sample
                                     if (R >= 0)
                                     {
                                         x++;
-                                        for ( j=0; j<block_n; j++){
+                                        for ( j=0; j<block_n && R >= 0; j++){
                                             for (k = 0; k<BLOCK_SIZE; k++)
                                             {
                                                 block_x = k % 8;
@@ -1316,7 +1316,8 @@ namespace dshdr2Sample
                                         }
 
                                         int item4 = 123456789;
-                                        R = dshdr2.D_PutItem_I4(ref smsg, dshdr2.ICODE_I4, ref item4, 1);
+                                        if (R >= 0)
+                                            R = dshdr2.D_PutItem_I4(ref smsg, dshdr2.ICODE_I4, ref item4, 1);
                                     }
                                 }
                             }
